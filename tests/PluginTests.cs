@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using RoR2;
+using SonicTheMercenary.Example;
 using UnityEngine;
 using UnityEngine.AddressableAssets;
 using Xunit;
@@ -12,46 +13,33 @@ namespace SonicTheMercenary.Tests
     public class PluginTests
     {
         private readonly StringWriter log = new();
-        private readonly SkinDef defaultSkin = ScriptableObject.CreateInstance<SkinDef>();
 
-        // Fills the catalog with a MercBody whose model holds the given renderers, then loads the plug-in.
-        private (GameObject body, Renderer[] renderers) StartGame(int rendererCount)
+        // Fills the catalog with a MercBody holding the given renderers, then loads the plug-in.
+        private ModelSkinController StartGame(int rendererCount)
         {
             Console.SetOut(log);
-            var model = new GameObject("mdlMerc");
-            var renderers = Enumerable.Range(0, rendererCount).Select(i => new GameObject($"Mesh{i}").AddComponent<Renderer>()).ToArray();
-            foreach (var renderer in renderers)
-                renderer.gameObject.transform.SetParent(model.transform);
-            model.AddComponent<ModelSkinController>().skins = new[] { defaultSkin };
-            var body = new GameObject("MercBody");
-            body.AddComponent<ModelLocator>().modelTransform = model.transform;
+            var body = Program.MercBody(rendererCount);
             BodyCatalog.Init(new[] { body });
-            new GameObject("Manager").AddComponent<SonicTheMercenaryPlugin>();
-            return (body, renderers);
+            Program.LoadPlugins();
+            return body.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
         }
-
-        private static ModelSkinController SkinController(GameObject body) =>
-            body.GetComponent<ModelLocator>().modelTransform.GetComponent<ModelSkinController>();
 
         [Fact]
         public void AddsSonicSkinToMerc()
         {
-            var (body, renderers) = StartGame(5);
+            var skins = StartGame(5).skins;
 
-            var skins = SkinController(body).skins;
-            Assert.Same(skins, BodyCatalog.skins[(int)BodyCatalog.FindBodyIndex(body)]);
-            Assert.Equal(2, skins.Length);
-            Assert.Same(defaultSkin, skins[0]);
+            Assert.Same(skins, BodyCatalog.skins[0]);
+            Assert.Equal(new[] { "MERC_DEFAULT_SKIN_NAME", "VELVANEX_SKIN_SONICMERCSKIN_NAME" }, skins.Select(skin => skin.nameToken));
             var sonic = skins[1];
-            Assert.Equal("SonicMercSkin", sonic.name);
-            Assert.Same(defaultSkin, Assert.Single(sonic.baseSkins));
+            Assert.Same(skins[0], Assert.Single(sonic.baseSkins));
             Assert.Equal(@"Assets\SkinMods\SonicTheMercenary\Icons\SonicMercSkinIcon.png", sonic.icon.name);
             Assert.Equal(new[] { @"Assets\SkinMods\SonicTheMercenary\Meshes\Sonic.mesh", @"Assets\SkinMods\SonicTheMercenary\Meshes\Sword.mesh" },
                 sonic.meshReplacements.Select(replacement => replacement.mesh.name));
             var shader = Addressables.LoadAssetAsync<Shader>("RoR2/Base/Shaders/HGStandard.shader").WaitForCompletion();
             var baked = sonic.Bake();
             Assert.Equal(new[] { "Assets/Resources/MatSonic.mat", "Assets/Resources/MatSword.mat" }, baked.Select(info => info.defaultMaterial.name));
-            Assert.Equal(renderers[3..], baked.Select(info => info.renderer));
+            Assert.Equal(new[] { "MercMesh3", "MercMesh4" }, baked.Select(info => info.renderer.gameObject.name));
             Assert.All(baked, info => Assert.Same(shader, info.defaultMaterial.shader));
         }
 
@@ -59,7 +47,7 @@ namespace SonicTheMercenary.Tests
         public void NamesTheSkinSonicOverLoadedStrings()
         {
             StartGame(5);
-            var english = new Language("en", new() { ["VELVANEX_SKIN_SONICMERCSKIN_NAME"] = "Other" });
+            var english = new Language("English", new() { ["VELVANEX_SKIN_SONICMERCSKIN_NAME"] = "Other" });
 
             english.LoadStrings();
 
@@ -80,12 +68,11 @@ namespace SonicTheMercenary.Tests
         [Fact]
         public void LogsFailingStepAndKeepsOneSkin()
         {
-            var (body, _) = StartGame(4);
+            var skinController = StartGame(4);
 
             Assert.Contains("Field causing issue: Renderer Infos", log.ToString());
             Assert.Contains("System.IndexOutOfRangeException", log.ToString());
-            Assert.Same(defaultSkin, Assert.Single(SkinController(body).skins));
-            Assert.Single(BodyCatalog.skins[0]);
+            Assert.Same(Assert.Single(skinController.skins), Assert.Single(BodyCatalog.skins[0]));
         }
     }
 }
