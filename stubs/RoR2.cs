@@ -104,17 +104,9 @@ namespace RoR2
         public CharacterModel.RendererInfo[] Bake() => bakedRendererInfos ??= rendererInfos.ToArray();
     }
 
-    public class Language
+    public class Language(string name, Dictionary<string, string> files)
     {
-        public readonly string name;
-        private readonly Dictionary<string, string> files;
         private readonly Dictionary<string, string> strings = new();
-
-        public Language(string name, Dictionary<string, string> files)
-        {
-            this.name = name;
-            this.files = files;
-        }
 
         public void LoadStrings()
         {
