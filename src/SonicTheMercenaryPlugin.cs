@@ -21,7 +21,7 @@ namespace SonicTheMercenary
     {
         internal static SonicTheMercenaryPlugin Instance { get; private set; }
 
-        internal static new ManualLogSource InstanceLogger => Instance?.Logger;
+        internal static ManualLogSource InstanceLogger => Instance?.Logger;
 
         private static AssetBundle assetBundle;
         private static readonly List<Material> materialsWithRoRShader = new();
