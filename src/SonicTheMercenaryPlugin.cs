@@ -35,7 +35,7 @@ namespace SonicTheMercenary
                 assetBundle = AssetBundle.LoadFromStream(assetBundleStream);
             // Runs now if the catalog is already available, otherwise once it becomes available;
             // the body prefab lookup needs it.
-            BodyCatalog.availability.CallWhenAvailable(new Action(BodyCatalogInit));
+            BodyCatalog.availability.CallWhenAvailable(BodyCatalogInit);
             HookEndpointManager.Add(typeof(Language).GetMethod("LoadStrings"), new Action<Action<Language>, Language>(LanguageLoadStrings));
             ReplaceShaders();
         }
